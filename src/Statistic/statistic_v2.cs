@@ -39,7 +39,7 @@ namespace Statistic
             {
                 // Any version at or above 5.2.3790 that was not matched above lands here, later
                 // releases included.
-                winVer = "WINDOWS 7";
+                winVer = "WINDOWS 2003";
             }
             else if (ver.Major == 5 && ver.Minor == 0)
             {

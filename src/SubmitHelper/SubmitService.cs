@@ -46,7 +46,7 @@ namespace SubmitHelper
         public string submitSeoData(string Url, string baiduSite, string qihooSite, string googleSite, string sogouSite, string Alexa, string pr, string chinazBr, string aizhanBr)
         {
             string pageHtml = pubMethod.getHtml("http://" + Url);
-            string icpNum = pubMethod.GetStr(pageHtml, "京ICP备", "[号]").Trim();
+            string icpNum = pubMethod.GetStr(pageHtml, "京ICP备", "号").Trim();
             string keyWords = pubMethod.getKeyWords(pageHtml);
             string description = pubMethod.getDescription(pageHtml);
             string key = pubMethod.getMd5Hash("submit" + GenerateKey());
