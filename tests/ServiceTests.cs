@@ -88,16 +88,17 @@ namespace Tests
         {
             string reply = new SubmitService().submitSeoData("www.example.com", "1", "2", "3", "4", "5", "6", "3", "6");
             NameValueCollection form = AssertStored(reply, "submitSeoData", "domain", "www.example.com",
-                "icpNum", "12345678", "keywords", "示例,网站", "description", "这是一个示例网站",
+                "icpNum", "12345678", "keywords", "示例,网站,Q&A", "description", "这是一个示例网站",
                 "baiduSite", "1", "qihooSite", "2", "googleSite", "3", "sogouSite", "4", "alexa", "5", "pr", "6", "bridge", "4");
             AssertKey("submit", form["key"], 60);
         }
 
         [Fact]
-        public void SubmitSeoDataWithoutAPagePostsEmptyFields()
+        public void SubmitSeoDataWithoutAPagePostsTheDefaultTexts()
         {
             string reply = new SubmitService().submitSeoData("www.nopage.example", "1", "2", "3", "4", "5", "6", "0", "0");
-            AssertStored(reply, "submitSeoData", "domain", "www.nopage.example", "icpNum", "", "keywords", "", "description", "", "bridge", "0");
+            AssertStored(reply, "submitSeoData", "domain", "www.nopage.example", "icpNum", "",
+                "keywords", "[此网站没有定义关键字]", "description", "[此网站没有定义描述]", "bridge", "0");
         }
 
         [Fact]

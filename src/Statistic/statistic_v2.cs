@@ -121,6 +121,13 @@ namespace Statistic
                 string err = ex.Message;
                 return string.Empty;
             }
+            finally
+            {
+                if (sr != null) sr.Close();
+                if (instream != null) instream.Close();
+                if (response != null) response.Close();
+                if (outstream != null) outstream.Close();
+            }
         }
 
        // 为字符串生成MD5 哈希码

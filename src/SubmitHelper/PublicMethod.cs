@@ -36,6 +36,7 @@ namespace SubmitHelper
         {
             try
             {
+                if (s.IndexOf(s1, 0) < 0) return "";
                 int num = s.IndexOf(s1, 0) + s1.Length;
                 int num2 = s.IndexOf(s2, num);
                 return s.Substring(num, num2 - num);
@@ -54,7 +55,7 @@ namespace SubmitHelper
             Match m = Regex.Match(html, pattern, RegexOptions.IgnoreCase | RegexOptions.Multiline);
             try
             {
-                keyWords = m.Groups[1].Value;
+                keyWords = m.Result("$1");//匹配失败时 Result 抛出异常
             }
             catch
             {
@@ -71,7 +72,7 @@ namespace SubmitHelper
             Match m = Regex.Match(html, pattern, RegexOptions.IgnoreCase | RegexOptions.Multiline);
             try
             {
-                keyWords = m.Groups[1].Value;
+                keyWords = m.Result("$1");//匹配失败时 Result 抛出异常
             }
             catch
             {
@@ -117,6 +118,13 @@ namespace SubmitHelper
             {
                 string err = ex.Message;
                 return string.Empty;
+            }
+            finally
+            {
+                if (sr != null) sr.Close();
+                if (instream != null) instream.Close();
+                if (response != null) response.Close();
+                if (outstream != null) outstream.Close();
             }
         }
 
