@@ -36,8 +36,9 @@ namespace SubmitHelper
         {
             try
             {
-                if (s.IndexOf(s1, 0) < 0) return "";
-                int num = s.IndexOf(s1, 0) + s1.Length;
+                int num = s.IndexOf(s1, 0);
+                if (num < 0) return "";
+                num += s1.Length;
                 int num2 = s.IndexOf(s2, num);
                 return s.Substring(num, num2 - num);
             }
