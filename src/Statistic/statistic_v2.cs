@@ -11,8 +11,6 @@ namespace Statistic
 {
     class PublicMethod
     {
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA1806")]
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string getSysVer()
         {
 
@@ -54,8 +52,6 @@ namespace Statistic
            
         }
 
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1031")]
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string GetMacInfo()
         {
             try
@@ -73,8 +69,6 @@ namespace Statistic
            
         }
 
-        [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Usage", "CA1806")]
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string PostData(string posturl, string postData)
         {
             Stream outstream = null;
@@ -131,7 +125,6 @@ namespace Statistic
         }
 
        // 为字符串生成MD5 哈希码
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public  string getMd5Hash(string argInput)
         {
             //创建一个MD5 的实例
@@ -155,7 +148,6 @@ namespace Statistic
         }
 
         // 验证字符串的哈希码
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public  bool verifyMd5Hash(string argInput, string argHash)
         {
             //为输入字符串哈希码
@@ -184,13 +176,11 @@ namespace Statistic
     {
         private PublicMethod pubMethod;
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public StatService()
         {
             pubMethod = new PublicMethod();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string submitUser(string stayTime)
         {
             //先获取用户的MAC地址
@@ -207,7 +197,6 @@ namespace Statistic
              return retResult;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static   int ConvertDateTimeInt(System.DateTime time)
         {
             // This is 1970-01-01 shifted to local time, so the subtraction counts seconds since
@@ -216,7 +205,6 @@ namespace Statistic
             return (int)((time - startTime).TotalSeconds);
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private  string GenerateKey()
             {
                 // Formatting to HH:mm:ss and parsing back keeps today's date but drops fractional
