@@ -25,8 +25,6 @@ namespace SubmitHelper
     public class HttpResult
     {
         public string Html { get; set; }
-        public string Cookie { get; set; }
-        public byte[] ResultByte { get; set; }
     }
 
     public class HttpHelper
@@ -48,10 +46,9 @@ namespace SubmitHelper
                 using (MemoryStream body = new MemoryStream())
                 {
                     response.GetResponseStream().CopyTo(body);
-                    result.ResultByte = body.ToArray();
-                    result.Cookie = response.Headers[HttpResponseHeader.SetCookie];
-                    Encoding encoding = item.Encoding ?? FindEncoding(response.ContentType, result.ResultByte);
-                    result.Html = encoding.GetString(result.ResultByte);
+                    byte[] bytes = body.ToArray();
+                    Encoding encoding = item.Encoding ?? FindEncoding(response.ContentType, bytes);
+                    result.Html = encoding.GetString(bytes);
                 }
                 if (item.IsToLower)
                 {

@@ -56,9 +56,7 @@ namespace Statistic
         {
             try
             {
-                string tsMacInfo = null;
-                tsMacInfo = Mac.GetMacAddress();
-                return tsMacInfo;
+                return Mac.GetMacAddress();
             }
             catch
             {
@@ -77,7 +75,7 @@ namespace Statistic
             HttpWebResponse response = null;
             HttpWebRequest request = null;
             // UTF-8 is used both to encode the request body and to decode the response.
-            Encoding encoding =System.Text.Encoding.GetEncoding("UTF-8");
+            Encoding encoding =Encoding.GetEncoding("UTF-8");
             byte[] postdatabytes = encoding.GetBytes(postData);
 
             try
@@ -104,15 +102,13 @@ namespace Statistic
                 instream = response.GetResponseStream();
                 sr = new StreamReader(instream, encoding);
                 string content = sr.ReadToEnd();
-                string err = string.Empty;
                 return content;
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Every failure, including a null request from a non-HTTP URL, is turned into an
                 // empty string.
-                string err = ex.Message;
                 return string.Empty;
             }
             finally

@@ -27,8 +27,6 @@ namespace SubmitHelper
             };
             HttpResult result = http.GetHtml(item);
             string html = result.Html;//返回Html
-            string cookie = result.Cookie;//回cookie
-            byte[] byteReuslt = result.ResultByte;
             return html;
         }
 
@@ -112,12 +110,10 @@ namespace SubmitHelper
                 sr = new StreamReader(instream, encoding);
                 //返回结果网页（html）代码
                 string content = sr.ReadToEnd();
-                string err = string.Empty;
                 return content;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string err = ex.Message;
                 return string.Empty;
             }
             finally

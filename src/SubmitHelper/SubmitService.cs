@@ -52,12 +52,11 @@ namespace SubmitHelper
             string key = pubMethod.getMd5Hash("submit" + GenerateKey());
 
             int bridge = (Convert.ToInt32(chinazBr)+Convert.ToInt32(aizhanBr))/2;
-            string maxBridge = bridge.ToString();
 
             string postData = "cmd=submitSeoData&domain=" + Url + "&icpNum=" + System.Web.HttpUtility.UrlEncode(icpNum, Encoding.UTF8)
                 + "&keywords=" + System.Web.HttpUtility.UrlEncode(keyWords, Encoding.UTF8) + "&description=" + System.Web.HttpUtility.UrlEncode(description, Encoding.UTF8) + "&baiduSite=" + baiduSite + "&qihooSite="
                 + qihooSite + "&googleSite=" + googleSite + "&sogouSite="
-                + sogouSite + "&alexa=" + Alexa + "&pr=" + pr + "&bridge=" + maxBridge + "&key=" + key;
+                + sogouSite + "&alexa=" + Alexa + "&pr=" + pr + "&bridge=" + bridge + "&key=" + key;
 
             string html = pubMethod.PostData(SEO_URL, postData);
             return html;
