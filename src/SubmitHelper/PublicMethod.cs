@@ -65,19 +65,19 @@ namespace SubmitHelper
 
         public string getDescription(string html)
         {
-            string keyWords = "";
+            string description = "";
             //获取描述
             string pattern = "<meta\\s+?name=[\"'\\s]*?description[^>]*?content=[\"'\\s]([^>]*?)[\"'\\s][^>]*?>"; //此句是取得网页description
             Match m = Regex.Match(html, pattern, RegexOptions.IgnoreCase | RegexOptions.Multiline);
             try
             {
-                keyWords = m.Result("$1");//匹配失败时 Result 抛出异常
+                description = m.Result("$1");//匹配失败时 Result 抛出异常
             }
             catch
             {
-                keyWords = "[此网站没有定义描述]";
+                description = "[此网站没有定义描述]";
             }
-            return keyWords;
+            return description;
         }
 
         public string PostData(string posturl, string postData)
